@@ -1,4 +1,4 @@
-namespace Expenser {
+namespace Expenser.Resources {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>

@@ -70,11 +70,10 @@ namespace Expenser
             using (var expenseFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 string[] getSortedFilename = expenseFile.GetFileNames();
-                // The first name returned by GetFileNames is skipped before sorting, so whichever
-                // file the store lists first is never read as an expense; sorting afterwards
-                // orders the rest by their leading date text.
+                // Sorting puts the settings file first, so it is the name skipped, and orders the
+                // expenses by their leading date text.
+                Array.Sort(getSortedFilename);
                 string[] sortedFiles = getSortedFilename.Skip(1).ToArray();
-                Array.Sort(sortedFiles);
  
                 foreach (string expense in sortedFiles)
                 {
@@ -121,10 +120,10 @@ namespace Expenser
                     if (date.Date.AddDays(1) == DateTime.Now.Date)
                         yesterday = true;
 
-                    if (date.Date.Month == DateTime.Now.Month && date.Date.Month == DateTime.Now.Month)
+                    if (date.Date.Month == DateTime.Now.Month && date.Date.Year == DateTime.Now.Year)
                         thisMonth = true;
 
-                    if (date.Date.Month == DateTime.Now.AddMonths(-1).Month)
+                    if (date.Date.Month == DateTime.Now.AddMonths(-1).Month && date.Date.Year == DateTime.Now.AddMonths(-1).Year)
                         lastMonth = true;
 
                     overviewDate = date.ToString("dddd");
@@ -196,7 +195,7 @@ namespace Expenser
                     // Index 7 is the fallback slot for names that match no current tag. It must
                     // stay within the eight-entry CategoryTotals array.
                     int categoryIndex = 7; // default category - just in case
-                    foreach (Tag tag in tagset.CurrentTags)
+                    foreach (Tag tag in this.tagset.CurrentTags)
                     {
                         if (expenseName == tag.Name)
                         {
@@ -325,8 +324,6 @@ namespace Expenser
                         }
                     }
 
-                    // Month checks compare only the month number, not the year, so the same month
-                    // in another year is also counted here.
                     if (thisMonth && !today && !yesterday)
                     {
                         if (!categoryMonthlyAmounts.ContainsKey(expenseName))
@@ -838,9 +835,10 @@ namespace Expenser
                 using (var expenseFile = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     string[] getSortedFilename = expenseFile.GetFileNames();
-                    // As in loading, the first listed file is kept. Only later names containing
-                    // ".txt" are deleted, and entries that do not qualify stay null, which
-                    // FileExists is given as is.
+                    // As in loading, the names are sorted and the first, the settings file, is
+                    // kept. Only later names containing ".txt" are deleted, and entries that do not
+                    // qualify stay null, which FileExists is given as is.
+                    Array.Sort(getSortedFilename);
                     if (getSortedFilename.Count() > 1)
                     {
                         string[] sortedFiles = new string[getSortedFilename.Length - 1];

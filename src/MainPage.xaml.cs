@@ -385,7 +385,7 @@ namespace Expenser
             {
                 // Two entries recorded within the same second, with the same amount and tag,
                 // produce the same file name.
-                isf.CreateFile(filename.ToString());
+                isf.CreateFile(filename.ToString()).Dispose();
             }
 
             //  Add to sessionSpending and dailySpending state variables
