@@ -318,13 +318,14 @@ namespace PhoneStandIn
                 IApplicationBar bar = Page.ApplicationBar;
                 if (bar != null && bar.IsVisible)
                 {
-                    text.Append("app bar:");
+                    text.Append("app bar");
                     foreach (ApplicationBarMenuItem b in bar.Buttons) text.Append(" (" + b.Text + (b.IsEnabled ? "" : ", disabled") + ")");
-                    if (bar.IsMenuEnabled && bar.MenuItems.Count > 0) text.Append(" | menu: " + string.Join(", ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(m => m.Text)));
+                    if (bar.IsMenuEnabled && bar.MenuItems.Count > 0) text.Append(" menu: " + string.Join(", ", bar.MenuItems.Cast<ApplicationBarMenuItem>().Select(m => m.Text)));
                     text.AppendLine();
                 }
             }
             text.AppendLine("tile back: " + TileBack);
+            foreach (ScheduledAction action in ScheduledActionService.All) text.AppendLine("background agent: " + action.Name);
             return text.ToString();
         }
 
