@@ -33,9 +33,7 @@ namespace PhoneStandIn
             switch (key == null ? "" : key.Replace("Brush", "Color"))
             {
                 case "PhoneBackgroundColor": color = Light ? "#FFFFFFFF" : "#FF000000"; break;
-                case "PhoneForegroundColor": color = Light ? "#DE000000" : "#FFFFFFFF"; break;
                 case "PhoneChromeColor": color = Light ? "#FFDDDDDD" : "#FF1F1F1F"; break;
-                case "PhoneAccentColor": color = "#FF1BA1E2"; break;
                 default: return null;
             }
             Color value = XamlLoader.ParseColor(color);

@@ -142,6 +142,7 @@ namespace Expenser.Tests
             Phone.Start();
             Phone.AddRecord(Today, "30", "Food", "Red");
             Phone.AddRecord(Today.AddMinutes(1), "10", "Work", "Mango");
+            Phone.AddRecord(Today.AddMinutes(2), "10", "Gifts", "Teal");
             Phone.AddRecord(Today.AddDays(-1), "99", "Food", "Red");
             Device.Tap("log");
             Device.Pick("MainPivot", 1);
@@ -150,20 +151,21 @@ namespace Expenser.Tests
             Device.Tap("inspect");
 
             Assert.Equal("DaySummary", Device.CurrentPage);
-            Assert.Equal(new[] { "bar(#FFF09609, 12) | $10 | Work", "bar(#FFE51400, 12) | $30 | Food" }, Phone.Items("dayListBox"));
+            Assert.Equal(new[] { "bar(#FF808080, 12) | $10 | Gifts", "bar(#FFF09609, 12) | $10 | Work", "bar(#FFE51400, 12) | $30 | Food" }, Phone.Items("dayListBox"));
             Assert.DoesNotContain("Food\nbar(", Device.Screen());
             Device.Tap("graph");
             string graph = Device.Screen();
-            Assert.Contains("Work\nbar(#FFF09609, 70) | $10.00", graph);
-            Assert.Contains("Food\nbar(#FFE51400, 207) | $30.00", graph);
+            Assert.Contains("Work\nbar(#FFF09609, 56) | $10.00", graph);
+            Assert.Contains("Food\nbar(#FFE51400, 166) | $30.00", graph);
+            Assert.Contains("Other\nbar(#FF808080, 56) | $10.00", graph);
             Assert.Contains("app bar (done) (graph, disabled) (list) (delete)", graph);
             Device.Tap("list");
             Assert.Contains("app bar (done) (graph) (list, disabled) (delete)", Device.Screen());
 
-            Device.Pick("dayListBox", 0);
+            Device.Pick("dayListBox", 1);
             Device.Tap("delete");
-            Assert.Equal(new[] { "bar(#FFE51400, 12) | $30 | Food" }, Phone.Items("dayListBox"));
-            Assert.Equal(2, Phone.Records().Length);
+            Assert.Equal(new[] { "bar(#FF808080, 12) | $10 | Gifts", "bar(#FFE51400, 12) | $30 | Food" }, Phone.Items("dayListBox"));
+            Assert.Equal(3, Phone.Records().Length);
             Device.Tap("done");
             Assert.Equal("LogPivotPage", Device.CurrentPage);
         }
