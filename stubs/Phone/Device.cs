@@ -67,6 +67,7 @@ namespace PhoneStandIn
         private static List<string> reports = new List<string>();
         private static MessageBoxResult nextAnswer = MessageBoxResult.OK;
         private static Assembly app;
+        private static XElement manifest;
 
         public static bool Running { get; private set; }
         public static bool InForeground { get; private set; }
@@ -76,18 +77,12 @@ namespace PhoneStandIn
             get { return (PhoneApplicationFrame)Application.Current.GetType().GetProperty("RootFrame").GetValue(Application.Current); }
         }
         private static PhoneApplicationPage Page { get { return Frame.CurrentPage; } }
-        private static XElement Manifest
-        {
-            get
-            {
-                using (var stream = app.GetManifestResourceStream("WMAppManifest.xml")) return XDocument.Load(stream).Root;
-            }
-        }
 
         /// <summary>A new app process: fresh statics, the isolated store kept; Launching, then the start page.</summary>
         public static void Launch(Assembly appAssembly)
         {
             app = appAssembly;
+            using (var stream = app.GetManifestResourceStream("WMAppManifest.xml")) manifest = XDocument.Load(stream).Root;
             Application.Current = null;
             PhoneApplicationService.Current = null;
             System.IO.IsolatedStorage.IsolatedStorageSettings.Reset();
@@ -95,7 +90,7 @@ namespace PhoneStandIn
             InForeground = true;
             Run(() =>
             {
-                XElement start = Manifest.Descendants("DefaultTask").First();
+                XElement start = manifest.Descendants("DefaultTask").First();
                 Activator.CreateInstance(app.GetTypes().First(t => typeof(Application).IsAssignableFrom(t)));
                 PhoneApplicationService.Current.RaiseLaunching();
                 Frame.Navigate(new Uri("/" + (string)start.Attribute("NavigationPage"), UriKind.Relative));
@@ -123,15 +118,15 @@ namespace PhoneStandIn
                 ButtonBase button = Page.FindName(name) == null ? null : Element(name) as ButtonBase;
                 if (button != null)
                 {
-                    if (!button.IsEnabled) throw new InvalidOperationException(name + " is disabled");
+                    if (!button.IsEnabled) throw new ActionException(name + " is disabled");
                     button.OnClick();
                     return;
                 }
                 IApplicationBar bar = Page.ApplicationBar;
                 var items = bar != null && bar.IsVisible ? bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.IsMenuEnabled ? bar.MenuItems.Cast<ApplicationBarMenuItem>() : new ApplicationBarMenuItem[0]) : new ApplicationBarMenuItem[0];
                 ApplicationBarMenuItem item = items.FirstOrDefault(i => i.Text == name);
-                if (item == null) throw new ArgumentException("Nothing to tap named " + name);
-                if (!item.IsEnabled) throw new InvalidOperationException(name + " is disabled");
+                if (item == null) throw new ActionException("Nothing to tap named " + name);
+                if (!item.IsEnabled) throw new ActionException(name + " is disabled");
                 item.PerformClick();
             });
         }
@@ -140,15 +135,15 @@ namespace PhoneStandIn
         {
             Run(() =>
             {
-                Selector selector = (Selector)Element(name);
-                if (index < 0 || index >= selector.Shown.Count) throw new ArgumentException(name + " has no item " + index);
+                Selector selector = Element<Selector>(name);
+                if (index < 0 || index >= selector.Shown.Count) throw new ActionException(name + " has no item " + index);
                 selector.SelectedIndex = index;
             });
         }
 
         public static void Type(string name, string text)
         {
-            Run(() => ((TextBox)Element(name)).Text = text);
+            Run(() => Element<TextBox>(name).Text = text);
         }
 
         /// <summary>A date (yyyy-MM-dd) or time (HH:mm) chosen on the picker's own page.</summary>
@@ -156,7 +151,7 @@ namespace PhoneStandIn
         {
             Run(() =>
             {
-                DateTimePickerBase picker = (DateTimePickerBase)Element(name);
+                DateTimePickerBase picker = Element<DateTimePickerBase>(name);
                 DateTime old = picker.Value ?? DateTime.Now;
                 picker.RaiseGotFocus();
                 PhoneApplicationPage page = Page;
@@ -219,7 +214,7 @@ namespace PhoneStandIn
         /// <summary>The app comes back to the page it left.</summary>
         public static void Activate()
         {
-            if (!Running || InForeground) throw new InvalidOperationException("The app is not in the background");
+            if (!Running || InForeground) throw new ActionException("The app is not in the background");
             InForeground = true;
             Run(() =>
             {
@@ -232,14 +227,14 @@ namespace PhoneStandIn
         /// <summary>Runs the registered background agent once, in its own process, as the phone does.</summary>
         public static void RunAgent()
         {
-            if (Running && InForeground) throw new InvalidOperationException("Agents run only while the app is not in the foreground");
+            if (Running && InForeground) throw new ActionException("Agents run only while the app is not in the foreground");
             ScheduledTask task = ScheduledActionService.All.OfType<ScheduledTask>().FirstOrDefault();
             if (task == null)
             {
                 Report("no background agent is registered");
                 return;
             }
-            XElement agent = Manifest.Descendants("BackgroundServiceAgent").First();
+            XElement agent = manifest.Descendants("BackgroundServiceAgent").First();
             Assembly source = Assembly.Load((string)agent.Attribute("Source"));
             var instance = (ScheduledTaskAgent)Activator.CreateInstance(source.GetType((string)agent.Attribute("Type"), true));
             System.IO.IsolatedStorage.IsolatedStorageSettings.Reset();
@@ -275,24 +270,35 @@ namespace PhoneStandIn
 
         public static object Element(string name)
         {
-            if (!Running || !InForeground) throw new InvalidOperationException("The app is not in the foreground");
+            if (!Running || !InForeground) throw new ActionException("The app is not in the foreground");
             object found = Page.FindName(name) ?? Tree.Descendants(Page).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
-            if (found == null) throw new ArgumentException("Nothing on the page is named " + name);
+            if (found == null) throw new ActionException("Nothing on the page is named " + name);
             for (var e = found as FrameworkElement; e != null; e = e.Parent)
             {
-                if (e.Visibility == Visibility.Collapsed) throw new InvalidOperationException(name + " is not visible");
+                if (e.Visibility == Visibility.Collapsed) throw new ActionException(name + " is not visible");
             }
+            return found;
+        }
+
+        private static T Element<T>(string name) where T : class
+        {
+            T found = Element(name) as T;
+            if (found == null) throw new ActionException(name + " is not a " + typeof(T).Name);
             return found;
         }
 
         /// <summary>Runs a user action, then the navigations it asked for; an unhandled exception ends the app.</summary>
         private static void Run(Action action)
         {
-            if (!Running) throw new InvalidOperationException("The app is not running");
+            if (!Running) throw new ActionException("The app is not running");
             try
             {
                 action();
                 while (Running && Frame.HasPending) Frame.NavigateNext();
+            }
+            catch (ActionException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
@@ -415,6 +421,12 @@ namespace PhoneStandIn
             if (line != null) return line;
             return string.Join(" | ", Tree.Children(framework).Select(Inline).Where(s => s.Length > 0));
         }
+    }
+
+    /// <summary>An action that the phone cannot carry out, such as a tap on nothing; the app goes on.</summary>
+    public class ActionException : Exception
+    {
+        public ActionException(string message) : base(message) { }
     }
 
     /// <summary>An exception that no handler took: the app ended with it.</summary>
