@@ -50,7 +50,9 @@ namespace Expenser.Tests
             Phone.Start();
             Device.Tap("settings");
             Device.Pick("tagEditPicker", 3);
+            Assert.Contains("picker tagEditPicker (categories): bar(#FF339933, 24) | Transportation [4 of 7]", Device.Screen());
             Device.Tap("defaultButton");
+            Assert.Contains("picker tagEditPicker (categories): bar(#FF339933, 24) | Transportation [1 of 7]", Device.Screen());
 
             Device.Tap("selectTagToEdit");
             Assert.Contains("! message box: Unavailable in trial: Custom categories are only available in the full version of Expenser.", Device.Screen());
