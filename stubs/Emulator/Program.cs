@@ -1,6 +1,8 @@
 // The stand-in phone's console (not part of any SDK): a new phone with the app launched on it, driven by
-// one user action a line from standard input, printing the screen after each. End of input closes
-// the app. Options: --culture NAME (the phone's region, default en-US), --theme dark|light.
+// one user action a line from standard input, printing the screen after each. It goes on reading after
+// the app closes (launch starts it again on the same phone). End of input closes an app in the
+// foreground; one in the background is ended without any event. Options: --culture NAME (the phone's
+// region, default en-US), --theme dark|light.
 using System;
 using System.Globalization;
 using PhoneStandIn;
@@ -28,7 +30,7 @@ namespace Emulator
             if (!Do(() => Device.Launch(typeof(Expenser.App).Assembly))) return 1;
             Console.Write(Device.Screen());
             string line;
-            while (Device.Running && (line = Console.ReadLine()) != null)
+            while ((line = Console.ReadLine()) != null)
             {
                 line = line.Trim();
                 if (line.Length == 0) continue;
@@ -60,6 +62,7 @@ namespace Emulator
                 case "deactivate": Device.Deactivate(); break;
                 case "activate": Device.Activate(); break;
                 case "agent": Device.RunAgent(); break;
+                case "launch": Device.Launch(typeof(Expenser.App).Assembly); break;
                 case "show": break;
                 default: throw new ArgumentException("unknown action: " + words[0]);
             }

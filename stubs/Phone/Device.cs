@@ -81,6 +81,7 @@ namespace PhoneStandIn
         /// <summary>A new app process: fresh statics, the isolated store kept; Launching, then the start page.</summary>
         public static void Launch(Assembly appAssembly)
         {
+            if (Running) throw new ActionException("The app is already running");
             app = appAssembly;
             using (var stream = app.GetManifestResourceStream("WMAppManifest.xml")) manifest = XDocument.Load(stream).Root;
             Application.Current = null;
@@ -188,13 +189,19 @@ namespace PhoneStandIn
             });
         }
 
-        /// <summary>The app closes, as Back from the first page or the end of the console's input does.</summary>
+        /// <summary>The app closes, as Back from the first page or the end of the console's input does;
+        /// an app in the background is ended without any event, as the phone ends it.</summary>
         public static void Close()
         {
             if (!Running) return;
+            if (!InForeground)
+            {
+                Running = false;
+                return;
+            }
             Run(() =>
             {
-                if (InForeground) Page.NavigatedFrom(new NavigationEventArgs(null, NavigationMode.New, null));
+                Page.NavigatedFrom(new NavigationEventArgs(null, NavigationMode.New, null));
                 PhoneApplicationService.Current.RaiseClosing();
                 Running = false;
             });
