@@ -117,7 +117,7 @@ namespace Expenser
                             // characters for "0000". For example, "1234abc" becomes "0000abc". The
                             // name must be at least four characters long, or Substring throws
                             // outside the try.
-                            store.CreateFile("0000" + selectedItem.FileName.Substring(4, selectedItem.FileName.Length - 4));
+                            store.CreateFile("0000" + selectedItem.FileName.Substring(4, selectedItem.FileName.Length - 4)).Dispose();
                         }
                         catch
                         {

@@ -130,7 +130,7 @@ namespace Expenser
                         {
                             // The file keeps its name but the first four characters become "0000".
                             // For example, "1234abc" becomes "0000abc".
-                            store.CreateFile("0000" + selectedItem.FileName.Substring(4, selectedItem.FileName.Length - 4));
+                            store.CreateFile("0000" + selectedItem.FileName.Substring(4, selectedItem.FileName.Length - 4)).Dispose();
                         }
                         catch
                         {

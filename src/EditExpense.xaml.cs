@@ -22,7 +22,7 @@ namespace Expenser
         Microsoft.Phone.Shell.PhoneApplicationService phoneAppService = Microsoft.Phone.Shell.PhoneApplicationService.Current;
         TagSet currentTagSet = new TagSet();
         string file = "";
-        string note = "";
+        string note = null;
         Expense expenseToEdit = new Expense();
         DateTime dateCreated;
         DateTime saveDate;
@@ -76,9 +76,9 @@ namespace Expenser
                     NavigationService.Navigate(new Uri("/Expenser;component/LogPivotPage.xaml", UriKind.Relative));
                 }
             }
-            // A non-empty note means the user opened a picker after editing the text, so the typed
-            // text wins over the file contents.
-            if (note != "")
+            // A note is kept when the user opened a picker, so the text in the box then, even an
+            // empty one, wins over the file contents.
+            if (note != null)
             {
                 ContentTextBox.Text = note;
             }
@@ -149,6 +149,7 @@ namespace Expenser
                     writer.Write(ContentTextBox.Text);
                 }
             }
+            isolatedStorage.Dispose();
 
             NavigationService.Navigate(new Uri("/Expenser;component/LogPivotPage.xaml", UriKind.Relative));
         }

@@ -118,15 +118,18 @@ namespace Expenser
 
         private void ApplicationBarIconButton_Click_cancel(object sender, EventArgs e)
         {
-            // After a reset, cancel still goes through accept so the settings page receives a set
-            // that exists in state.
+            // After a reset, cancel stores the default set, without the form's edits, so the
+            // settings page receives a set that exists in state.
             if (resetCategories == false)
             {
                 NavigationService.Navigate(new Uri("/Expenser;component/Settings.xaml", UriKind.Relative));
             }
             else
             {
-                this.ApplicationBarIconButton_Click_accept(sender, e);
+                TagSet defaultTagSet = new TagSet();
+                defaultTagSet.SetTagsToDefault();
+                phoneAppService.State["CustomTagSet"] = defaultTagSet;
+                NavigationService.Navigate(new Uri("/Expenser;component/Settings.xaml", UriKind.Relative));
             }
         }
 

@@ -106,7 +106,7 @@ namespace Expenser
           {
             // For example, a category with 50 out of a total of 200, with maxLength 275, gives
             // round(0.25 × 275 + 1) = round(69.75) = 70.
-            lengths[j] = (int)Math.Round((totals[j] / total) * maxLength + 1); //we add one to prevent rounding to the zero - this gives a slight wastage of graph space, but ensures that the graph is representative
+            lengths[j] = (int)Math.Round((total == 0 ? 0 : totals[j] / total) * maxLength + 1); //we add one to prevent rounding to the zero - this gives a slight wastage of graph space, but ensures that the graph is representative
             if (lengths[j] > maxLengthTemp) { maxLengthTemp = lengths[j]; } //computes the maximum length we need
             if (!override_exists) { displayTotals[j] = totals[j].ToString("C", cultureInfo.NumberFormat); }
 

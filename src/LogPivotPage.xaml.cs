@@ -191,7 +191,7 @@ namespace Expenser
                     expenseName = expenseName.TrimStart(neg);
                     // The brush name runs from its offset to four characters before the end of the
                     // file name, which leaves off a four-character suffix such as ".txt".
-                    string expenseBrush = t.Substring(48 + m, t.Length - 52);
+                    string expenseBrush = t.Substring(48 + m, t.Length - 52 - m);
                     // Index 7 is the fallback slot for names that match no current tag. It must
                     // stay within the eight-entry CategoryTotals array.
                     int categoryIndex = 7; // default category - just in case
@@ -704,7 +704,7 @@ namespace Expenser
             int extraLengths = -1; // The first extra margin can be ignored; it does not affect segment size, only spaces between segments.
             // The bar width is total × magFactor plus 10 pixels, capped at maxLength. Every
             // segment is then a share of this width, so segment widths sum to about totalLength.
-            int totalLength = (short)Math.Round(segBreakdown.Value.TotalSpending * magFactor + 10, 0);
+            int totalLength = (int)Math.Round(segBreakdown.Value.TotalSpending * magFactor + 10, 0);
             if (totalLength > maxLength)
                 totalLength = maxLength;
             for (int i = 0; i < 8; i++)
@@ -836,8 +836,8 @@ namespace Expenser
                 {
                     string[] getSortedFilename = expenseFile.GetFileNames();
                     // As in loading, the names are sorted and the first, the settings file, is
-                    // kept. Only later names containing ".txt" are deleted, and entries that do not
-                    // qualify stay null, which FileExists is given as is.
+                    // kept. Only later names containing ".txt" are deleted; entries that do not
+                    // qualify stay null and are passed over.
                     Array.Sort(getSortedFilename);
                     if (getSortedFilename.Count() > 1)
                     {
@@ -852,7 +852,7 @@ namespace Expenser
                         
                         foreach (string expense in sortedFiles)
                         {
-                            if (expenseFile.FileExists(expense))
+                            if (expense != null && expenseFile.FileExists(expense))
                             {
                                 try
                                 {
@@ -905,7 +905,7 @@ namespace Expenser
                                 // The file is replaced with a copy whose first four characters are
                                 // "0000", which loading skips. This hides the expense without
                                 // shifting other files.
-                                expenseFile.CreateFile("0000" + expenseHandle.FileName.Substring(4, expenseHandle.FileName.Length - 4));
+                                expenseFile.CreateFile("0000" + expenseHandle.FileName.Substring(4, expenseHandle.FileName.Length - 4)).Dispose();
                             }
                             catch
                             {
@@ -1046,6 +1046,7 @@ namespace Expenser
             expensesToSave.Clear();
             dailyAmounts.Clear();
             monthlyAmounts.Clear();
+            categoryColors.Clear();
             categoryTodaysAmounts.Clear();
             categoryYesterdaysAmounts.Clear();
             categoryMonthlyAmounts.Clear();

@@ -189,7 +189,7 @@ namespace Expenser
                         try
                         {
                             // create new file for state byte array
-                            isolatedStorageFile.CreateFile("0000" + t.FileName.Substring(4, t.FileName.Length - 4));
+                            isolatedStorageFile.CreateFile("0000" + t.FileName.Substring(4, t.FileName.Length - 4)).Dispose();
                         }
                         catch
                         {

@@ -31,15 +31,17 @@ namespace Expenser.Tests
             Phone.AddRecord(Today, "30", "Food", "Red");
             Phone.AddRecord(Today.AddMinutes(1), "70", "General", "Blue");
             Phone.AddRecord(Today.AddDays(-3), "12.5", "Work", "Mango");
+            Phone.AddRecord(Today.AddDays(-5), "30000", "General", "Blue");
 
             Device.Tap("log");
             Device.Pick("MainPivot", 1);
 
             string[] days = Phone.Items("dailyTotalListBox");
-            Assert.Equal(2, days.Length);
+            Assert.Equal(3, days.Length);
             Assert.Equal(Today.ToString("dddd") + ", " + Today.Month + "/" + Today.Day + " | $100 | bar(#FF1BA1E2, 91) | bar(#FFE51400, 39) | bar(#FF808080, 0)", days[0]);
             Assert.StartsWith(Today.AddDays(-3).ToString("dddd") + ", ", days[1]);
             Assert.Contains(" | $12.50 | bar(#FFF09609, 25) | ", days[1]);
+            Assert.Contains(" | $30000 | bar(#FF1BA1E2, 360) | ", days[2]);
         }
 
         [Fact]
@@ -122,17 +124,19 @@ namespace Expenser.Tests
             Device.Tap("delete");
             Assert.Equal(new[] { "$3", "$1" }, Phone.Items("recentListBox").Select(i => i.Split(" | ")[2]));
             Assert.Equal(2, Phone.Records().Length);
+            Phone.OpenEachFileAlone();
 
             Device.Answer(false);
             Device.Tap("clear all");
             Assert.Equal(2, Phone.Records().Length);
 
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.CreateFile("notes").Dispose();
             Device.Tap("clear all");
             Assert.Empty(Phone.Records());
             Assert.Empty(Phone.Items("recentListBox"));
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                Assert.Equal(new[] { "__ApplicationSettings" }, store.GetFileNames().Where(f => !f.StartsWith("0000")));
+                Assert.Equal(new[] { "__ApplicationSettings", "notes" }, store.GetFileNames().Where(f => !f.StartsWith("0000")).OrderBy(f => f));
             }
         }
 
@@ -168,6 +172,16 @@ namespace Expenser.Tests
             Assert.Equal(3, Phone.Records().Length);
             Device.Tap("done");
             Assert.Equal("LogPivotPage", Device.CurrentPage);
+
+            Device.Pick("MainPivot", 1);
+            Device.Pick("dailyTotalListBox", 1);
+            Device.Tap("inspect");
+            Device.Pick("dayListBox", 0);
+            Device.Tap("delete");
+            Device.Deactivate();
+            Device.Activate();
+            Device.Tap("graph");
+            Assert.Contains("Food\nbar(#FFE51400, 1) | $0.00", Device.Screen());
         }
 
         [Fact]
@@ -196,6 +210,7 @@ namespace Expenser.Tests
             Device.Tap("delete");
             Assert.Single(Phone.Items("monthListBox"));
             Assert.Equal(2, Phone.Records().Length);
+            Phone.OpenEachFileAlone();
             Device.Tap("done");
             Assert.Equal("LogPivotPage", Device.CurrentPage);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Windows.Controls;
@@ -55,6 +56,15 @@ namespace Expenser.Tests
             string name = when.ToString("yyyy_MM_dd_HH_mm_ss_", CultureInfo.InvariantCulture) + amount.PadLeft(7, '-') + "_0_1_" + category.PadLeft(15, '-') + "_" + brush + ".txt";
             using (var store = IsolatedStorageFile.GetUserStoreForApplication()) store.CreateFile(name).Dispose();
             return name;
+        }
+
+        /// <summary>Opens each file in the store for itself alone, which throws while the app still holds one open.</summary>
+        public static void OpenEachFileAlone()
+        {
+            using (var store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                foreach (string name in store.GetFileNames()) store.OpenFile(name, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+            }
         }
 
         /// <summary>The record files in the store, the deleted ("0000") ones left out.</summary>
