@@ -75,21 +75,21 @@ namespace Expenser
             // Rebuilds the list with the selected tag first and the rest in their old order,
             // skipping it by Index. For example, picking D from A,B,C,D,E,F,G gives D,A,B,C,E,F,G.
             // This needs a selected item and at least seven tags in tempTags.
-            Tag zero = ((Tag)tagEditPicker.SelectedItem);
-            TagSet qew = new TagSet();
-            qew.CurrentTags[0] = zero;
+            Tag selectedTag = (Tag)tagEditPicker.SelectedItem;
+            TagSet reorderedTagSet = new TagSet();
+            reorderedTagSet.CurrentTags[0] = selectedTag;
             int j = 1;
             for (int i = 0; i < 7; i++)
             {
                 Tag temp = tempTags.CurrentTags[i];
-                if (temp.Index != zero.Index)
+                if (temp.Index != selectedTag.Index)
                 {
-                    qew.CurrentTags[j] = temp;
+                    reorderedTagSet.CurrentTags[j] = temp;
                     j++;
                 }
             }
-            tagEditPicker.ItemsSource = qew.CurrentTags;
-            tempTags = qew;
+            tagEditPicker.ItemsSource = reorderedTagSet.CurrentTags;
+            tempTags = reorderedTagSet;
             // After this, currentTagSet and tempTags are the same object, as they are after
             // BindList loads a saved set.
             currentTagSet = tempTags;
