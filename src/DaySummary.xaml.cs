@@ -244,17 +244,17 @@ namespace Expenser
         }
 
         /// <summary>
-        /// Buttons[1] is the "graph" button in the XAML, despite the variable name. It is disabled
-        /// while the chart is shown, and Buttons[2] ("list") is enabled.
+        /// Buttons[1] is the "graph" button in the XAML. It is disabled while the chart is shown,
+        /// and Buttons[2] ("list") is enabled.
         /// </summary>
         private void GraphButton_Click(object sender, EventArgs e)
         {
             //Get some buttons
             GraphCanvas.Visibility = System.Windows.Visibility.Visible;
-            ApplicationBarIconButton listBtn = (ApplicationBarIconButton)ApplicationBar.Buttons[1];
-            ApplicationBarIconButton statisticsBtn = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-            listBtn.IsEnabled = false;
-            statisticsBtn.IsEnabled = true;
+            ApplicationBarIconButton graphViewButton = (ApplicationBarIconButton)ApplicationBar.Buttons[1];
+            ApplicationBarIconButton listViewButton = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
+            graphViewButton.IsEnabled = false;
+            listViewButton.IsEnabled = true;
         }
 
         /// <summary>
@@ -264,10 +264,10 @@ namespace Expenser
         {
             //first make it invisible...
             GraphCanvas.Visibility = System.Windows.Visibility.Collapsed;
-            ApplicationBarIconButton listBtn = (ApplicationBarIconButton)ApplicationBar.Buttons[1];
-            ApplicationBarIconButton statisticsBtn = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
-            listBtn.IsEnabled = true;
-            statisticsBtn.IsEnabled = false;
+            ApplicationBarIconButton graphViewButton = (ApplicationBarIconButton)ApplicationBar.Buttons[1];
+            ApplicationBarIconButton listViewButton = (ApplicationBarIconButton)ApplicationBar.Buttons[2];
+            graphViewButton.IsEnabled = true;
+            listViewButton.IsEnabled = false;
         }
 
 
