@@ -54,7 +54,7 @@ namespace Expenser
 
         double dailySpending, sessionSpending;
 
-        string testString = "Expenser";
+        string tileBackTitle = "Expenser";
         // Constructor
         public MainPage()
         {
@@ -82,32 +82,32 @@ namespace Expenser
             MainDisplay.DecimalMarker = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator;
 
             //  Check for application state variables
-            object overTemp;
-            if (phoneAppService.State.ContainsKey("CurrencyMarker") && phoneAppService.State.TryGetValue("CurrencyMarker", out overTemp))
+            object markerValue;
+            if (phoneAppService.State.ContainsKey("CurrencyMarker") && phoneAppService.State.TryGetValue("CurrencyMarker", out markerValue))
             {
-                currencyMarker = (string)overTemp;
+                currencyMarker = (string)markerValue;
             }
 
-            object get1;
-            if (phoneAppService.State.ContainsKey("MainDisplayString") && phoneAppService.State.TryGetValue("MainDisplayString", out get1))
+            object stateValue;
+            if (phoneAppService.State.ContainsKey("MainDisplayString") && phoneAppService.State.TryGetValue("MainDisplayString", out stateValue))
             {
-                MainDisplay.DisplayString = (string)get1;
+                MainDisplay.DisplayString = (string)stateValue;
                 // Parsing fails with an exception if a restored display string is not a number in
                 // the current culture.
                 double test = Double.Parse(MainDisplay.DisplayString);
                 DisplayTextBlock.Text = MainDisplay.DisplayString;
             }
 
-            object get2;
-            if (phoneAppService.State.ContainsKey("SessionSpending") && phoneAppService.State.TryGetValue("SessionSpending", out get2))
+            object sessionValue;
+            if (phoneAppService.State.ContainsKey("SessionSpending") && phoneAppService.State.TryGetValue("SessionSpending", out sessionValue))
             {
-                sessionSpending = (double)get2;
+                sessionSpending = (double)sessionValue;
             }
 
-            object resetFlag;
-            if (phoneAppService.State.ContainsKey("OverrideCurrency") && phoneAppService.State.TryGetValue("OverrideCurrency", out resetFlag))
+            object overrideFlag;
+            if (phoneAppService.State.ContainsKey("OverrideCurrency") && phoneAppService.State.TryGetValue("OverrideCurrency", out overrideFlag))
             {
-                overrideCurrency = (bool)resetFlag;
+                overrideCurrency = (bool)overrideFlag;
             }
 
             //  Check for reset time preference
@@ -139,7 +139,7 @@ namespace Expenser
                         {
                             ScheduledActionService.Add(periodicTask);
 
-                            testString = "Added on load";
+                            tileBackTitle = "Added on load";
                         }
                         catch (InvalidOperationException ex)
                         {
@@ -147,11 +147,11 @@ namespace Expenser
                             // for the app. The resulting text appears on the back of the tile.
                             if (ex.Message.Contains("BNS Error: The action is disabled"))
                             {
-                                testString = "Disabled by user";
+                                tileBackTitle = "Disabled by user";
                             }
                             else
                             {
-                                testString = "Other error";
+                                tileBackTitle = "Other error";
                             }
                         }
 
@@ -169,27 +169,26 @@ namespace Expenser
                     if (periodicTask2 != null)
                     {
                         ScheduledActionService.Remove(taskName2);
-                        testString = "Task removed";
+                        tileBackTitle = "Task removed";
                     }
                 }
             }
 
             //  Sets up display text if daily spending state variable found
-            if (phoneAppService.State.ContainsKey("DailySpending") && phoneAppService.State.TryGetValue("DailySpending", out get1))
+            if (phoneAppService.State.ContainsKey("DailySpending") && phoneAppService.State.TryGetValue("DailySpending", out stateValue))
             {
-                dailySpending = (double)get1;
+                dailySpending = (double)stateValue;
 
                 // The culture's number format is used unless a currency override is set. In that
                 // case the clone, carrying the chosen symbol, is used.
-                NumberFormatInfo finalCultureInfo = new NumberFormatInfo();
-                finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
+                NumberFormatInfo finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
                 if (overrideCurrency == true)
                 {
                     cultureClone.NumberFormat.CurrencySymbol = currencyMarker;
                     finalCultureInfo = cultureClone.NumberFormat;
                 }
 
-                NewTileData.BackTitle = testString;
+                NewTileData.BackTitle = tileBackTitle;
                 NewTileData.BackBackgroundImage = new Uri("/Pictures/tileBG.png", UriKind.Relative);
                 
                 // With no daily reset, the figure is a running total labelled "total". With a
@@ -274,9 +273,8 @@ namespace Expenser
             newExpense.EntryDateTime = System.DateTime.Now;
 
             //  Assigns chosen tag to new entry
-            Tag selectedTag = new Tag();
             // Assumes the picker has a selected Tag.
-            selectedTag = (Tag)tagListPicker.SelectedItem;
+            Tag selectedTag = (Tag)tagListPicker.SelectedItem;
             newExpense.Name = selectedTag.Name;
             newExpense.Brush = selectedTag.Brush;
             newExpense.BrushName = selectedTag.BrushName;
@@ -393,8 +391,7 @@ namespace Expenser
             dailySpending += newExpense.Amount;
 
             //  Update tile
-            NumberFormatInfo finalCultureInfo = new NumberFormatInfo();
-            finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
+            NumberFormatInfo finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
             if (overrideCurrency == true)
             {
                 cultureClone.NumberFormat.CurrencySymbol = currencyMarker;
@@ -438,10 +435,10 @@ namespace Expenser
         /// </summary>
         private void CheckForReset()
         {
-            object get1;
-            if (resetTime == true && phoneAppService.State.ContainsKey("LastReset") && phoneAppService.State.TryGetValue("LastReset", out get1))
+            object lastResetValue;
+            if (resetTime == true && phoneAppService.State.ContainsKey("LastReset") && phoneAppService.State.TryGetValue("LastReset", out lastResetValue))
             {
-                lastReset = (DateTime)get1;
+                lastReset = (DateTime)lastResetValue;
                 if (lastReset.Date != DateTime.Now.Date)
                 {
                     ResetDailyTotal();
@@ -460,8 +457,7 @@ namespace Expenser
             dailySpending = 0;
 
             //  Update total
-            NumberFormatInfo finalCultureInfo = new NumberFormatInfo();
-            finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
+            NumberFormatInfo finalCultureInfo = System.Globalization.CultureInfo.CurrentCulture.NumberFormat;
             if (overrideCurrency == true)
             {
                 cultureClone.NumberFormat.CurrencySymbol = currencyMarker;
@@ -502,21 +498,21 @@ namespace Expenser
         /// </summary>
         private void BindList()
         {
-            object get1;
-            if (phoneAppService.State.ContainsKey("CustomTagSet") && phoneAppService.State.TryGetValue("CustomTagSet", out get1))
+            object tagSetValue;
+            if (phoneAppService.State.ContainsKey("CustomTagSet") && phoneAppService.State.TryGetValue("CustomTagSet", out tagSetValue))
             {
                 //  Custom tag set
-                currentTagSet = (Expenser.TagSet)get1;
+                currentTagSet = (Expenser.TagSet)tagSetValue;
                 tagListPicker.ItemsSource = currentTagSet.CurrentTags;
             }
 
             //  Add current tag selection
-            object get2;
-            if (phoneAppService.State.ContainsKey("MainTLPSelection") && phoneAppService.State.TryGetValue("MainTLPSelection", out get2))
+            object selectionValue;
+            if (phoneAppService.State.ContainsKey("MainTLPSelection") && phoneAppService.State.TryGetValue("MainTLPSelection", out selectionValue))
             {
                 // The index was saved before leaving for another page. Restoring it after the
                 // items are set keeps the user's tag chosen.
-                tagListPicker.SelectedIndex = (int)get2;
+                tagListPicker.SelectedIndex = (int)selectionValue;
             }
         }
 
