@@ -125,9 +125,7 @@ namespace Expenser
             {
                 TagSet tagSet = (TagSet)service.State["CustomTagSet"];
                 DisaggregateTags(tagSet, settings);
-                bool isContained = false;
-                isContained = true; 
-                settings["CustomTagSet"] = isContained;
+                settings["CustomTagSet"] = true;
             }
            
             settings.Save();
@@ -268,21 +266,21 @@ namespace Expenser
 
             TagSet colorTagset = new TagSet();
             colorTagset.SetColorTags();
-            string tempString = "";
+            string brushIdKey = "";
 
             for (int i = 0; i < 7; i++)
             {
-                tempString = "Cat" + i.ToString() +"BrushID";
-                if (isolatedSettings.Contains(tempString))
+                brushIdKey = "Cat" + i.ToString() +"BrushID";
+                if (isolatedSettings.Contains(brushIdKey))
                 {
                     for (int j = 0; j < 9; j++)
                     {
-                        if (colorTagset.CurrentTags[j].BrushId == (int)isolatedSettings[tempString])
+                        if (colorTagset.CurrentTags[j].BrushId == (int)isolatedSettings[brushIdKey])
                         {
                             tagset.CurrentTags[i].Brush = colorTagset.CurrentTags[j].Brush;
                             tagset.CurrentTags[i].BrushName = colorTagset.CurrentTags[j].BrushName;
                             tagset.CurrentTags[i].Index = i;
-                            tagset.CurrentTags[i].BrushId = (int)isolatedSettings[tempString];
+                            tagset.CurrentTags[i].BrushId = (int)isolatedSettings[brushIdKey];
                         }
                     }
                 }
