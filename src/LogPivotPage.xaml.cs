@@ -69,11 +69,11 @@ namespace Expenser
 
             using (var expenseFile = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                string[] getSortedFilename = expenseFile.GetFileNames();
+                string[] fileNames = expenseFile.GetFileNames();
                 // Sorting puts the settings file first, so it is the name skipped, and orders the
                 // expenses by their leading date text.
-                Array.Sort(getSortedFilename);
-                string[] sortedFiles = getSortedFilename.Skip(1).ToArray();
+                Array.Sort(fileNames);
+                string[] sortedFiles = fileNames.Skip(1).ToArray();
  
                 foreach (string expense in sortedFiles)
                 {
@@ -422,7 +422,7 @@ namespace Expenser
                         // Daily bars use a magnification of 1.2 pixels per unit and a maximum
                         // width of 360 pixels. For example, a day total of 100 gives round(100 ×
                         // 1.2 + 10) = 130 pixels.
-                        CalculateSegmentGraph(dict, .2*6, (6*60));
+                        CalculateSegmentGraph(dict, .2*6, 360);
                     }
                     String displayTotalSpending = dict.Value.TotalSpending.ToString();
                     Double roundTotalDaily = Math.Round(dict.Value.TotalSpending, 2);
@@ -834,19 +834,19 @@ namespace Expenser
             {
                 using (var expenseFile = IsolatedStorageFile.GetUserStoreForApplication())
                 {
-                    string[] getSortedFilename = expenseFile.GetFileNames();
+                    string[] fileNames = expenseFile.GetFileNames();
                     // As in loading, the names are sorted and the first, the settings file, is
                     // kept. Only later names containing ".txt" are deleted; entries that do not
                     // qualify stay null and are passed over.
-                    Array.Sort(getSortedFilename);
-                    if (getSortedFilename.Count() > 1)
+                    Array.Sort(fileNames);
+                    if (fileNames.Count() > 1)
                     {
-                        string[] sortedFiles = new string[getSortedFilename.Length - 1];
-                        for (int i = 1; i < getSortedFilename.Length; i++)
+                        string[] sortedFiles = new string[fileNames.Length - 1];
+                        for (int i = 1; i < fileNames.Length; i++)
                         {
-                            if (getSortedFilename[i].Contains(".txt"))
+                            if (fileNames[i].Contains(".txt"))
                             {
-                                sortedFiles[i - 1] = getSortedFilename[i];
+                                sortedFiles[i - 1] = fileNames[i];
                             }
                         }
                         
