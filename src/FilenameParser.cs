@@ -49,7 +49,7 @@ namespace Expenser
                     int cOffset = 1;
                     String text = file;
                     String note = " ";
-                    var zeroSkip = new char[] {'-'};
+                    var charsToTrim = new char[] {'-'};
                     double amount = 0;
                     SolidColorBrush colorBrush = new SolidColorBrush();
 
@@ -91,16 +91,16 @@ namespace Expenser
 
                         // Set amount
                         string amountString = text.Substring(20, 8);
-                        char determineIfNegative = amountString.ElementAt(7);
-                        if (determineIfNegative.ToString()!="0")
+                        char lastPlace = amountString.ElementAt(7);
+                        if (lastPlace.ToString()!="0")
                         {
                             cOffset = 0;
-                            // If the amount is negative, we need to knock off a number
+                            // If the amount used only seven characters, we need to knock off a number
                             amountString = amountString.Substring(0, 7);
                         }  
                         // Leading '-' characters are trimmed here, so the parsed amount is never
                         // negative from a leading minus.
-                        amountString = amountString.TrimStart(zeroSkip);
+                        amountString = amountString.TrimStart(charsToTrim);
                         try
                         {
                             // An amount that does not parse leaves the amount at 0 but keeps the
@@ -136,7 +136,7 @@ namespace Expenser
                         }
 
                         //Set name
-                        String tagName = text.Substring(32 + cOffset, 15).TrimStart(zeroSkip); // Account for negative sign
+                        String tagName = text.Substring(32 + cOffset, 15).TrimStart(charsToTrim); // Account for the '-' padding
 
                         //Set brush's name
                         String brushName = text.Substring(48 + cOffset, text.Length - 52);
@@ -159,17 +159,6 @@ namespace Expenser
                         else 
                         {
                             day_of_week = day_of_week+ ", " + dateTime.Month + "/" + dateTime.Day;
-                        }
-
-                        Tag[] tags = tagSet.CurrentTags;
-                        int length = tags.Length;
-                        for (int i = 0; i < length; i++)
-                        {
-                            Tag t = tags[i];
-                            if (tagName == t.Name)
-                            {
-                                int index = t.Index;
-                            }
                         }
 
                         specialTags.SetColorTags();
