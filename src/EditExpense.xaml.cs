@@ -199,7 +199,7 @@ namespace Expenser
         {
             Expense expense = new Expense();
             expense.FileName = fileName;
-            int demarcationIsShifted = 1;
+            int demarcationOffset = 1;
             
             //Read date values from fileName, build DisplayDate
             string year = fileName.Substring(0, 4);
@@ -234,7 +234,7 @@ namespace Expenser
             char char7 = value.ElementAt(7);
             if (char7.ToString() != "0")
             {
-                demarcationIsShifted = 0;
+                demarcationOffset = 0;
                 value = value.Substring(0, 7);
             }
 
@@ -242,7 +242,7 @@ namespace Expenser
             value = value.TrimStart(charsToTrim);
             // Code "0" uses the phone culture's currency symbol; an unknown code leaves the amount
             // with no symbol.
-            string currency = fileName.Substring(28 + demarcationIsShifted, 1);
+            string currency = fileName.Substring(28 + demarcationOffset, 1);
             switch (currency)
             {
                 case "0":
@@ -264,7 +264,7 @@ namespace Expenser
             expense.DisplayAmount = value;
 
             //Read category name from fileName, return Tag with name match, fill expense and return
-            string tagName = fileName.Substring(32 + demarcationIsShifted, 15);
+            string tagName = fileName.Substring(32 + demarcationOffset, 15);
             tagName = tagName.TrimStart(charsToTrim);
 
             expense.Name = tagName;
@@ -285,13 +285,13 @@ namespace Expenser
         private void expenseDatePicker_ValueChanged(object sender, DateTimeValueChangedEventArgs e)
         {
             // Only the date part of newDate is used when saving.
-            newDate = (DateTime)expenseDatePicker.Value.Value;
+            newDate = expenseDatePicker.Value.Value;
             dateChanged = true;
         }
 
         private void expenseTimePicker_ValueChanged(object sender, DateTimeValueChangedEventArgs e)
         {
-            newTime = (DateTime)expenseTimePicker.Value.Value;
+            newTime = expenseTimePicker.Value.Value;
             timeChanged = true;
         }
 
