@@ -21,11 +21,11 @@ namespace Expenser
     {
         public ItemGraphBars ComputeCategories(List<Expense> expenses, int maxLength)
         {
-          object previousTags;
+          object customTagSet;
           bool override_exists = false;
           object currencyOverride;
           int maxLengthTemp = 0;
-          TagSet previousTagset = new TagSet();
+          TagSet currentTagSet = new TagSet();
           ItemGraphBars graphBars = new ItemGraphBars();
           PhoneApplicationService state = PhoneApplicationService.Current;
           System.Globalization.CultureInfo cultureInfo = System.Globalization.CultureInfo.CurrentCulture;
@@ -40,12 +40,12 @@ namespace Expenser
 
 
           // Default tags are used unless the app state holds a custom tag set.
-          previousTagset.SetTagsToDefault();
+          currentTagSet.SetTagsToDefault();
           currencyLocalisation = cultureInfo.NumberFormat.CurrencySymbol;
 
-          if (state.State.TryGetValue("CustomTagSet", out previousTags))
+          if (state.State.TryGetValue("CustomTagSet", out customTagSet))
           {
-            previousTagset = (TagSet)previousTags;
+            currentTagSet = (TagSet)customTagSet;
           }
 
           // The custom currency symbol is used only when OverrideCurrency is true and a
@@ -81,7 +81,7 @@ namespace Expenser
           brushes[7] = new SolidColorBrush(Colors.Gray);
 
           // Tags fill slots 0, 1, 2 and so on, in the order of CurrentTags.
-          foreach (Tag tag in previousTagset.CurrentTags)
+          foreach (Tag tag in currentTagSet.CurrentTags)
           {
             titles[i] = tag.Name;
             brushes[i] = tag.Brush;
