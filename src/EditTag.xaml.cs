@@ -135,8 +135,8 @@ namespace Expenser
 
         private void resetTagsButton_Click(object sender, RoutedEventArgs e)
         {
-            MessageBoxResult n = MessageBox.Show("This will restore all category names and colors to their default values. Are you sure you want to do this?", "Warning!", MessageBoxButton.OKCancel);
-            if (n == MessageBoxResult.OK)
+            MessageBoxResult result = MessageBox.Show("This will restore all category names and colors to their default values. Are you sure you want to do this?", "Warning!", MessageBoxButton.OKCancel);
+            if (result == MessageBoxResult.OK)
             {
                 // With no custom set in state, the defaults already apply and only the flag is
                 // set.
