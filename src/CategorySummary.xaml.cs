@@ -78,9 +78,8 @@ namespace Expenser
          //method that sets the titles of the page
         private void SetPageTitleText()
         {
-            string dayTitle = tagValue;
-            PageTitle.Text = dayTitle;
-            PageTitleTrial.Text = dayTitle;
+            PageTitle.Text = tagValue;
+            PageTitleTrial.Text = tagValue;
         }
 
         /// <summary>
