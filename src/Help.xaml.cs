@@ -36,10 +36,10 @@ namespace Expenser
             ApplicationBar.IsVisible = true;
 
             //Change icons color if the theme the light
-            var Foreground = Resources["PhoneBackgroundColor"];
+            var backgroundColor = Resources["PhoneBackgroundColor"];
             // Any background other than opaque black is treated as the light theme. In that case
             // each dark icon is swapped for its ".light" twin.
-            if (Foreground.ToString() != "#FF000000")
+            if (backgroundColor.ToString() != "#FF000000")
             {
                 LogImage.Visibility = Visibility.Collapsed;
                 LogImageL.Visibility = Visibility.Visible;
